@@ -40,7 +40,11 @@ namespace Dig
 
         public float ComputeReward()
         {
-            float reward = 0;
+            var positions = new List<Vector3>();
+            foreach (var particle in particles)
+                positions.Add(particle.transform.position);
+            particlePositionChannel.SendParticlePositions(positions);
+            float reward = -particlePositionChannel.message;
 
             return reward;
         }
