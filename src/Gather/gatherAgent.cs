@@ -216,16 +216,15 @@ namespace Gather
                         Vector3 boxCenter;
                         if (m_GatherEnvController.isLocalDM)
                         {
-                            // The local grid is centred on the agent; the x offset uses float
-                            // division, while grid_z / 2 truncates when grid_z is an integer, so
-                            // an odd grid_z shifts z by half a cell.
-                            boxCenter = transform.position + new Vector3((0.5f + i - m_GatherEnvController.grid_x / 2f) * m_GatherEnvController.cell_size, 0.4f, (0.5f + j - m_GatherEnvController.grid_z / 2) * m_GatherEnvController.cell_size);
+                            // The local grid is centred on the agent; both offsets use float
+                            // division, so an odd grid_z or grid_x stays centred too.
+                            boxCenter = transform.position + new Vector3((0.5f + i - m_GatherEnvController.grid_x / 2f) * m_GatherEnvController.cell_size, 0.4f, (0.5f + j - m_GatherEnvController.grid_z / 2f) * m_GatherEnvController.cell_size);
                         }
                         else
                         {
                             // The global grid is centred on the ground bounds instead of the
                             // agent.
-                            boxCenter = m_GatherEnvController.areaBounds.center + new Vector3((0.5f + i - m_GatherEnvController.grid_x / 2f) * m_GatherEnvController.cell_size, 0.4f, (0.5f + j - m_GatherEnvController.grid_z / 2) * m_GatherEnvController.cell_size);
+                            boxCenter = m_GatherEnvController.areaBounds.center + new Vector3((0.5f + i - m_GatherEnvController.grid_x / 2f) * m_GatherEnvController.cell_size, 0.4f, (0.5f + j - m_GatherEnvController.grid_z / 2f) * m_GatherEnvController.cell_size);
                         }
 
                         // Half-extents of half a cell in x and z and 2 in y make each box cover

@@ -197,12 +197,12 @@ public class shapeAgent :Agent
                 // Cell centers are offset by half a cell so the grid is centered; e.g. grid_x 10
                 // and size 0.1 put cell 0 at -0.45.
                 cell = this.transform.position
-                    + new Vector3((0.5f + x - m_ShapeEnvController.grid_x / 2f) * m_ShapeEnvController.cell_size, 0.4f, (0.5f + z - m_ShapeEnvController.grid_z / 2) * m_ShapeEnvController.cell_size);
+                    + new Vector3((0.5f + x - m_ShapeEnvController.grid_x / 2f) * m_ShapeEnvController.cell_size, 0.4f, (0.5f + z - m_ShapeEnvController.grid_z / 2f) * m_ShapeEnvController.cell_size);
                 }
                 else{
                 cell = 
                     m_ShapeEnvController.areaBounds.center
-                    + new Vector3((0.5f + x - m_ShapeEnvController.grid_x / 2f) * m_ShapeEnvController.cell_size, 0.4f, (0.5f + z - m_ShapeEnvController.grid_z / 2) * m_ShapeEnvController.cell_size);
+                    + new Vector3((0.5f + x - m_ShapeEnvController.grid_x / 2f) * m_ShapeEnvController.cell_size, 0.4f, (0.5f + z - m_ShapeEnvController.grid_z / 2f) * m_ShapeEnvController.cell_size);
 
                 }   
 
