@@ -1,0 +1,45 @@
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+// The stand-ins keep the scene, time, keyboard and academy in static state: one test at a time.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+/// <summary>Runs frames of a scene built by the example, with keys held as the example does.</summary>
+static class Play
+{
+    public static void Frames(int count, params KeyCode[] keys)
+    {
+        for (int i = 0; i < count; i++)
+        {
+            Input.SetHeldKeys(keys);
+            Engine.Frame();
+        }
+    }
+
+    /// <summary>Holds the key for that many frames, then releases it for one: the agent's position then.</summary>
+    public static Vector3 Hold(Scenes.Scene scene, KeyCode key, int frames)
+    {
+        Frames(frames, key);
+        Frames(1);
+        return scene.agent.transform.position;
+    }
+
+    public static GameObject[] Particles() => GameObject.FindGameObjectsWithTag("particle");
+
+    /// <summary>What the trainer should answer for the scene's particles.</summary>
+    public static float MeanDistanceFromCentroid()
+    {
+        var positions = Particles().Select(p => p.transform.position).ToArray();
+        var sum = positions.Aggregate(Vector3.zero, (a, b) => a + b);
+        var centroid = sum / positions.Length;
+        return positions.Average(p => (p - centroid).magnitude);
+    }
+
+    public static void Near(Vector3 expected, Vector3 actual)
+    {
+        Assert.Equal(expected.x, actual.x, 4);
+        Assert.Equal(expected.y, actual.y, 4);
+        Assert.Equal(expected.z, actual.z, 4);
+    }
+}
