@@ -51,8 +51,7 @@ public class AgentTests
         Frames(1);
         var agentAtSpawn = scene.agent.transform.position;
         Frames(1);
-        var particles = Particles().Select(p => p.transform.position).ToArray();
-        Near(agentAtSpawn + new Vector3(0, 0.1f, 0), particles.Aggregate(Vector3.zero, (a, b) => a + b) / particles.Length);
+        Near(agentAtSpawn + new Vector3(0, 0.1f, 0), ParticleCentroid());
 
         Assert.Equal(1.15f, Hold(scene, KeyCode.J, 10).y, 4);
         Assert.Equal(0.95f, Hold(scene, KeyCode.K, 10).y, 4);

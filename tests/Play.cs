@@ -27,13 +27,17 @@ static class Play
 
     public static GameObject[] Particles() => GameObject.FindGameObjectsWithTag("particle");
 
+    public static Vector3 ParticleCentroid()
+    {
+        var particles = Particles();
+        return particles.Aggregate(Vector3.zero, (sum, p) => sum + p.transform.position) / particles.Length;
+    }
+
     /// <summary>What the trainer should answer for the scene's particles.</summary>
     public static float MeanDistanceFromCentroid()
     {
-        var positions = Particles().Select(p => p.transform.position).ToArray();
-        var sum = positions.Aggregate(Vector3.zero, (a, b) => a + b);
-        var centroid = sum / positions.Length;
-        return positions.Average(p => (p - centroid).magnitude);
+        var centroid = ParticleCentroid();
+        return Particles().Average(p => (p.transform.position - centroid).magnitude);
     }
 
     public static void Near(Vector3 expected, Vector3 actual)
