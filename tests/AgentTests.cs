@@ -70,6 +70,21 @@ public class AgentTests
     }
 
     [Theory]
+    [InlineData("dig", 0.5f)]
+    [InlineData("gather", 2.2f)]
+    [InlineData("pour", 0.5f)]
+    [InlineData("shape", 1.2f)]
+    public void TheClampBoxStaysAroundAnAreaAwayFromTheOrigin(string name, float widening)
+    {
+        var scene = Scenes.Build(name);
+        scene.area.transform.position = new Vector3(5f, 0f, -3f);
+        Frames(2);
+        ((dynamic)scene.controller).agentRunSpeed = 10f;
+        Assert.Equal(5f + 0.75f * widening, Hold(scene, KeyCode.D, 12).x, 4);
+        Assert.Equal(-3f - 0.75f * widening, Hold(scene, KeyCode.S, 12).z, 4);
+    }
+
+    [Theory]
     [InlineData("dig")]
     [InlineData("gather")]
     [InlineData("pour")]

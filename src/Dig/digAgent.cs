@@ -56,10 +56,10 @@ namespace Dig
                 Vector3 clampPos = transform.position;
                 // Height is kept between -1 and 1 so the tool can go below ground level to dig.
                 clampPos.y = Mathf.Clamp(clampPos.y, -1, 1);
-                // The horizontal limits scale the ground bounds by spawnAreaMarginMultiplier,
-                // which must be positive for min to stay below max.
-                clampPos.x = Mathf.Clamp(clampPos.x, m_DigEnvController.areaBounds.min.x * m_DigEnvController.spawnAreaMarginMultiplier, m_DigEnvController.areaBounds.max.x * m_DigEnvController.spawnAreaMarginMultiplier);
-                clampPos.z = Mathf.Clamp(clampPos.z, m_DigEnvController.areaBounds.min.z * m_DigEnvController.spawnAreaMarginMultiplier, m_DigEnvController.areaBounds.max.z * m_DigEnvController.spawnAreaMarginMultiplier);
+                // The horizontal limits scale the ground bounds about their centre by
+                // spawnAreaMarginMultiplier, which must be positive for min to stay below max.
+                clampPos.x = Mathf.Clamp(clampPos.x, m_DigEnvController.areaBounds.center.x - m_DigEnvController.areaBounds.extents.x * m_DigEnvController.spawnAreaMarginMultiplier, m_DigEnvController.areaBounds.center.x + m_DigEnvController.areaBounds.extents.x * m_DigEnvController.spawnAreaMarginMultiplier);
+                clampPos.z = Mathf.Clamp(clampPos.z, m_DigEnvController.areaBounds.center.z - m_DigEnvController.areaBounds.extents.z * m_DigEnvController.spawnAreaMarginMultiplier, m_DigEnvController.areaBounds.center.z + m_DigEnvController.areaBounds.extents.z * m_DigEnvController.spawnAreaMarginMultiplier);
                 transform.position = clampPos;
 
                 AddReward(m_DigEnvController.ComputeReward());

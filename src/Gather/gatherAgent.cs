@@ -102,10 +102,9 @@ namespace Gather
                 // The position is clamped after the velocity is set, so the body can still drift
                 // past the limits during the physics step and is snapped back on the next action.
                 clampPos.y = Mathf.Clamp(clampPos.y, 0, 1.2f);
-                // The x and z limits are 2.2 times the ground bounds; this multiplies coordinates,
-                // so it widens the area only when the bounds straddle the origin.
-                clampPos.x = Mathf.Clamp(clampPos.x, m_GatherEnvController.areaBounds.min.x * 2.2f, m_GatherEnvController.areaBounds.max.x * 2.2f);
-                clampPos.z = Mathf.Clamp(clampPos.z, m_GatherEnvController.areaBounds.min.z * 2.2f, m_GatherEnvController.areaBounds.max.z * 2.2f);
+                // The x and z limits are the ground bounds widened 2.2 times about their centre.
+                clampPos.x = Mathf.Clamp(clampPos.x, m_GatherEnvController.areaBounds.center.x - m_GatherEnvController.areaBounds.extents.x * 2.2f, m_GatherEnvController.areaBounds.center.x + m_GatherEnvController.areaBounds.extents.x * 2.2f);
+                clampPos.z = Mathf.Clamp(clampPos.z, m_GatherEnvController.areaBounds.center.z - m_GatherEnvController.areaBounds.extents.z * 2.2f, m_GatherEnvController.areaBounds.center.z + m_GatherEnvController.areaBounds.extents.z * 2.2f);
                 transform.position = clampPos;
 
                 // The reward coroutine is only started when the previous computation has finished,

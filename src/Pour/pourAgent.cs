@@ -51,15 +51,14 @@ public class pourAgent : Agent
             Vector3 clampedPosition = transform.position;
             // Clamp the y-coordinate within the specified range
             clampedPosition.y = Mathf.Clamp(clampedPosition.y, 0.95f, 1.15f);
-            // x and z limits scale the bounds by spawnAreaMarginMultiplier; e.g. min -5, max 5,
-            // multiplier 0.8 give [-4, 4], which only shrinks the box when min is negative and max
-            // positive.
+            // x and z limits scale the bounds about their centre by spawnAreaMarginMultiplier; e.g.
+            // centre 10, extents 5, multiplier 0.8 give [6, 14].
             clampedPosition.x = Mathf.Clamp(clampedPosition.x,
-            m_PourEnvController.areaBounds.min.x * m_PourEnvController.spawnAreaMarginMultiplier,
-                m_PourEnvController.areaBounds.max.x * m_PourEnvController.spawnAreaMarginMultiplier);
+            m_PourEnvController.areaBounds.center.x - m_PourEnvController.areaBounds.extents.x * m_PourEnvController.spawnAreaMarginMultiplier,
+                m_PourEnvController.areaBounds.center.x + m_PourEnvController.areaBounds.extents.x * m_PourEnvController.spawnAreaMarginMultiplier);
             clampedPosition.z = Mathf.Clamp(clampedPosition.z,
-                m_PourEnvController.areaBounds.min.z * m_PourEnvController.spawnAreaMarginMultiplier,
-                m_PourEnvController.areaBounds.max.z * m_PourEnvController.spawnAreaMarginMultiplier);
+                m_PourEnvController.areaBounds.center.z - m_PourEnvController.areaBounds.extents.z * m_PourEnvController.spawnAreaMarginMultiplier,
+                m_PourEnvController.areaBounds.center.z + m_PourEnvController.areaBounds.extents.z * m_PourEnvController.spawnAreaMarginMultiplier);
             transform.position = clampedPosition;
             if (m_PourEnvController.finishRewardCompute){
                 StartCoroutine(m_PourEnvController.ComputeReward());

@@ -81,10 +81,10 @@ public class shapeAgent :Agent
             Vector3 clampedPosition = transform.position;
             // Clamp the y-coordinate within the specified range
             clampedPosition.y = Mathf.Clamp(clampedPosition.y, 0f, 1f);
-            // Multiplying the bound by 1.2 widens the box only when min is negative and max
-            // positive; e.g. min.x -5 and max.x 5 give [-6, 6].
-            clampedPosition.x = Mathf.Clamp(clampedPosition.x, m_ShapeEnvController.areaBounds.min.x * 1.2f, m_ShapeEnvController.areaBounds.max.x * 1.2f);
-            clampedPosition.z = Mathf.Clamp(clampedPosition.z, m_ShapeEnvController.areaBounds.min.z * 1.2f, m_ShapeEnvController.areaBounds.max.z * 1.2f);
+            // The box is the ground's bounds widened by 1.2 about their centre; e.g. centre.x 0 and
+            // extents.x 5 give [-6, 6].
+            clampedPosition.x = Mathf.Clamp(clampedPosition.x, m_ShapeEnvController.areaBounds.center.x - m_ShapeEnvController.areaBounds.extents.x * 1.2f, m_ShapeEnvController.areaBounds.center.x + m_ShapeEnvController.areaBounds.extents.x * 1.2f);
+            clampedPosition.z = Mathf.Clamp(clampedPosition.z, m_ShapeEnvController.areaBounds.center.z - m_ShapeEnvController.areaBounds.extents.z * 1.2f, m_ShapeEnvController.areaBounds.center.z + m_ShapeEnvController.areaBounds.extents.z * 1.2f);
             transform.position = clampedPosition;
 
             // Update reward
