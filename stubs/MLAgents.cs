@@ -65,7 +65,6 @@ namespace Unity.MLAgents
     internal class Academy : MonoBehaviour
     {
         static Academy current;
-        internal readonly Dictionary<System.Guid, SideChannel> channels = new Dictionary<System.Guid, SideChannel>();
         readonly List<(System.Guid id, byte[] message)> answers = new List<(System.Guid, byte[])>();
 
         internal static Academy EnsureInScene()
@@ -78,12 +77,12 @@ namespace Unity.MLAgents
         void FixedUpdate()
         {
             foreach (var (id, message) in answers)
-                if (channels.TryGetValue(id, out var channel))
+                if (SideChannelManager.channels.TryGetValue(id, out var channel))
                     channel.Receive(message);
             answers.Clear();
             foreach (var agent in FindObjectsOfType<Agent>())
                 agent.Step();
-            foreach (var channel in channels.Values)
+            foreach (var channel in SideChannelManager.channels.Values)
             {
                 foreach (var message in channel.queued)
                     if (Trainer.PythonTrainer.Answer(channel.ChannelId, message) is byte[] answer)
@@ -144,10 +143,19 @@ namespace Unity.MLAgents.SideChannels
         internal void Receive(byte[] message) => OnMessageReceived(new IncomingMessage(message));
     }
 
+    /// <summary>Registrations outlive a scene; an id may only be registered once until it is unregistered.</summary>
     public static class SideChannelManager
     {
-        public static void RegisterSideChannel(SideChannel sideChannel) =>
-            Academy.EnsureInScene().channels[sideChannel.ChannelId] = sideChannel;
+        internal static readonly Dictionary<System.Guid, SideChannel> channels = new Dictionary<System.Guid, SideChannel>();
+
+        public static void RegisterSideChannel(SideChannel sideChannel)
+        {
+            if (channels.ContainsKey(sideChannel.ChannelId))
+                throw new System.ArgumentException($"A side channel with id {sideChannel.ChannelId} is already registered.");
+            channels[sideChannel.ChannelId] = sideChannel;
+        }
+
+        public static void UnregisterSideChannel(SideChannel sideChannel) => channels.Remove(sideChannel.ChannelId);
     }
 
     /// <summary>Little-endian floats; a list is its count, then its floats.</summary>

@@ -45,4 +45,18 @@ public class RewardTests
         Frames(1);
         Assert.Equal(-20 * first - second, agent.GetCumulativeReward(), 4);
     }
+
+    [Theory]
+    [InlineData("dig")]
+    [InlineData("gather")]
+    [InlineData("pour")]
+    [InlineData("shape")]
+    public void AReloadedSceneRegistersItsChannelAgainAndIsAnswered(string name)
+    {
+        Scenes.Build(name);
+        Frames(3);
+        var agent = Scenes.Build(name).agent.GetComponent<Agent>();
+        Frames(13);
+        Assert.True(agent.GetCumulativeReward() < 0);
+    }
 }

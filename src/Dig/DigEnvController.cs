@@ -34,8 +34,15 @@ namespace Dig
         {
             areaBounds = ground.GetComponent<Collider>().bounds;
             particlePositionChannel = new ParticlePositionChannel();
-            // The particle side channel is registered once, when the controller starts.
+            // The particle side channel is registered when the controller starts and unregistered
+            // when it is destroyed.
             SideChannelManager.RegisterSideChannel(particlePositionChannel);
+        }
+
+        void OnDestroy()
+        {
+            if (particlePositionChannel != null)
+                SideChannelManager.UnregisterSideChannel(particlePositionChannel);
         }
 
         public float ComputeReward()

@@ -39,6 +39,11 @@ public class GatherEnvController : MonoBehaviour
         gridBuffer = new ColorGridBuffer(numChannels, grid_x, grid_z);
 
     }
+    private void OnDestroy()
+    {
+        if (particlePositionChannel != null)
+            SideChannelManager.UnregisterSideChannel(particlePositionChannel);
+    }
     /// <summary>
     /// Coroutine started by the agent; finishReset stays false until the pile exists, blocking
     /// agent actions.

@@ -31,6 +31,11 @@ public class PourEnvController : MonoBehaviour
         SideChannelManager.RegisterSideChannel(particlePositionChannel);
         finishRewardCompute=true;
     }
+    private void OnDestroy()
+    {
+        if (particlePositionChannel != null)
+            SideChannelManager.UnregisterSideChannel(particlePositionChannel);
+    }
     /// <summary>
     /// Coroutine started by the agent; finishReset stays false until the pile exists, blocking
     /// agent actions.

@@ -41,6 +41,11 @@ public class ShapeEnvController : MonoBehaviour
         gridBuffer = new ColorGridBuffer(numChannels, grid_x, grid_z);
 
     }
+    private void OnDestroy()
+    {
+        if (particlePositionChannel != null)
+            SideChannelManager.UnregisterSideChannel(particlePositionChannel);
+    }
     /// <summary>
     /// Runs as a coroutine started by the agent; finishReset stays false until the new pile exists,
     /// which blocks agent actions meanwhile.

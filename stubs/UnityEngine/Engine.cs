@@ -23,9 +23,11 @@ namespace UnityEngine
         static readonly List<Routine> routines = new List<Routine>();
         static int frame;
 
-        /// <summary>Empties the scene and resets time, keyboard and coroutines.</summary>
+        /// <summary>Destroys the scene's objects and resets time, keyboard and coroutines.</summary>
         public static void NewScene()
         {
+            foreach (var behaviour in Object.FindObjectsOfType<MonoBehaviour>())
+                behaviour.Send("OnDestroy");
             foreach (var gameObject in scene)
                 gameObject.inScene = false;
             scene.Clear();
