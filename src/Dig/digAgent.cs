@@ -50,7 +50,7 @@ namespace Dig
                 rotateDir += Vector3.right * continuousActions[4];
                 rotateDir += Vector3.forward * continuousActions[5];
 
-                transform.Rotate(rotateDir, Time.fixedDeltaTime * 50f);
+                transform.Rotate(rotateDir, rotateDir.magnitude * Time.fixedDeltaTime * 50f);
                 m_AgentRb.velocity = dirToGo * m_DigEnvController.agentRunSpeed;
 
                 Vector3 clampPos = transform.position;

@@ -94,8 +94,8 @@ namespace Gather
                 rotateDir += Vector3.forward * continuousActions[5];
 
                 // Rotation is applied as a per-step angle around the combined action axis, at a
-                // rate of 50 degrees per second of fixed time.
-                transform.Rotate(rotateDir, Time.fixedDeltaTime * 50f);
+                // rate of 50 degrees per second of fixed time for each unit of the axis' length.
+                transform.Rotate(rotateDir, rotateDir.magnitude * Time.fixedDeltaTime * 50f);
                 m_AgentRb.velocity = dirToGo * m_GatherEnvController.agentRunSpeed;
 
                 Vector3 clampPos = transform.position;

@@ -44,9 +44,8 @@ public class pourAgent : Agent
             rotation += Vector3.right * continuousActions[4];
             rotation += Vector3.forward * continuousActions[5];
 
-            // Turns by Time.fixedDeltaTime*50 degrees about the combined axis; axis length does
-            // not affect the angle.
-            transform.Rotate(rotation, Time.fixedDeltaTime * 50f);
+            // Turns about the combined axis by its length times Time.fixedDeltaTime*50 degrees.
+            transform.Rotate(rotation, rotation.magnitude * Time.fixedDeltaTime * 50f);
             m_AgentRb.velocity = move * m_PourEnvController.agentRunSpeed;
             Vector3 clampedPosition = transform.position;
             // Clamp the y-coordinate within the specified range

@@ -74,9 +74,9 @@ public class shapeAgent :Agent
             rotation += Vector3.right * continuousActions[4];
             rotation += Vector3.forward * continuousActions[5];
 
-            // Turns by Time.fixedDeltaTime*50 degrees about the combined axis, so the axis length
-            // does not change the angle.
-            transform.Rotate(rotation, Time.fixedDeltaTime * 50f);
+            // Turns about the combined axis by its length times Time.fixedDeltaTime*50 degrees, so
+            // the action sets the turn rate.
+            transform.Rotate(rotation, rotation.magnitude * Time.fixedDeltaTime * 50f);
             m_AgentRb.velocity = move * m_ShapeEnvController.agentRunSpeed;
             Vector3 clampedPosition = transform.position;
             // Clamp the y-coordinate within the specified range
