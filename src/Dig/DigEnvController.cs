@@ -51,9 +51,7 @@ namespace Dig
             foreach (var particle in particles)
                 positions.Add(particle.transform.position);
             particlePositionChannel.SendParticlePositions(positions);
-            float reward = -particlePositionChannel.message;
-
-            return reward;
+            return -particlePositionChannel.message;
         }
 
         /// <summary>

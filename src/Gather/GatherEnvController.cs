@@ -69,7 +69,6 @@ public class GatherEnvController : MonoBehaviour
     /// </summary>
     public Vector3 GetRandomPos(float height)
     {
-        Vector3 randomPosition = Vector3.zero;
         float randomX = Random.Range(-areaBounds.extents.x * spawnAreaMarginMultiplier, areaBounds.extents.x * spawnAreaMarginMultiplier);
         float randomZ = Random.Range(-areaBounds.extents.z * spawnAreaMarginMultiplier, areaBounds.extents.z * spawnAreaMarginMultiplier);
         return ground.transform.position + new Vector3(randomX, height, randomZ);
@@ -85,7 +84,7 @@ public class GatherEnvController : MonoBehaviour
         finishRewardCompute=false;
         foreach (var part in particles)
         {
-            particlePositions.Add((part.transform.position));
+            particlePositions.Add(part.transform.position);
         }
         particlePositionChannel.SendParticlePositions(particlePositions);
         particlePositions.Clear();

@@ -58,7 +58,6 @@ public class PourEnvController : MonoBehaviour
 
     public Vector3 GetRandomPos(float height)
     {
-        Vector3 randomPosition = Vector3.zero;
         float randomX = Random.Range(-areaBounds.extents.x * spawnAreaMarginMultiplier, areaBounds.extents.x * spawnAreaMarginMultiplier);
         float randomZ = Random.Range(-areaBounds.extents.z * spawnAreaMarginMultiplier, areaBounds.extents.z * spawnAreaMarginMultiplier);
         return ground.transform.position + new Vector3(randomX, height, randomZ);
@@ -74,7 +73,7 @@ public class PourEnvController : MonoBehaviour
         finishRewardCompute=false;
         foreach (var part in particles)
         {
-            particlePositions.Add((part.transform.position));
+            particlePositions.Add(part.transform.position);
             // Prints each particle position, which adds a log line per particle per request.
             print(part.transform.position);
 
