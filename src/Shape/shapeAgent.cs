@@ -209,7 +209,7 @@ public class shapeAgent :Agent
                 // The box is one cell wide and 4 units tall around height 0.4, so it catches
                 // colliders from well below to well above the ground.
                 Collider[] hitColliders = Physics.OverlapBox(
-                    cell, new Vector3((m_ShapeEnvController.cell_size)/2, 2f, (m_ShapeEnvController.cell_size)/2));
+                    cell, new Vector3(m_ShapeEnvController.cell_size/2, 2f, m_ShapeEnvController.cell_size/2));
 
                 int numParticles = 0;
                 foreach (var collider in hitColliders)
@@ -223,7 +223,7 @@ public class shapeAgent :Agent
                         numParticles ++;
                         // Writes the running count, so the cell ends holding the number of
                         // particle colliders found.
-                        m_ShapeEnvController.gridBuffer.Write(0, x, z, (float)numParticles);
+                        m_ShapeEnvController.gridBuffer.Write(0, x, z, numParticles);
                     }
                     if (index2 != -1)
                     {
