@@ -35,18 +35,18 @@ namespace Gather
         /// Builds one pixel per cell from three channel arrays, which must all have the same length
         /// as the texture's pixel count.
         /// </summary>
-        void UpdateTexture2D(float[] vectorData1, float[] vectorData2, float[] vectorData3)
+        void UpdateTexture2D(float[] particleCounts, float[] groundCells, float[] moldCells)
         {
-            Color[] colors = new Color[vectorData1.Length];
+            Color[] colors = new Color[particleCounts.Length];
 
-            for (int i = 0; i < vectorData1.Length; i++)
+            for (int i = 0; i < particleCounts.Length; i++)
             {
                 
                 // Channel 0 holds a particle count, so dividing by 45 maps 45 particles to full
                 // green; a cell with 90 particles gives 2, which Color stores unclamped.
-                float g = vectorData1[i] / 45.0f;
-                float r = vectorData2[i];
-                float b = vectorData3[i];
+                float g = particleCounts[i] / 45.0f;
+                float r = groundCells[i];
+                float b = moldCells[i];
 
                 
                 // A cell flagged in both the second and third channels keeps only red, so the two
@@ -229,9 +229,8 @@ namespace Gather
                         // Half-extents of half a cell in x and z and 2 in y make each box cover
                         // one cell column 4 units tall.
                         Collider[] hitColliders = Physics.OverlapBox(boxCenter, new Vector3(m_GatherEnvController.cell_size / 2, 2f, m_GatherEnvController.cell_size / 2));
-                        // k counts colliders with a tag from the first list, and the final count
-                        // is written to channel 0 as this cell's particle count.
-                        int k = 0;
+                        // The final count is written to channel 0 as this cell's particle count.
+                        int numParticles = 0;
                         foreach(var hitCollider in hitColliders)
                         {
                             var index1 = m_GatherEnvController.detectableTags1.IndexOf(hitCollider.gameObject.tag);
@@ -240,8 +239,8 @@ namespace Gather
 
                             if (index1 != -1)
                             {
-                                k = k + 1;
-                                m_GatherEnvController.gridBuffer.Write(0, i, j, k);
+                                numParticles = numParticles + 1;
+                                m_GatherEnvController.gridBuffer.Write(0, i, j, numParticles);
                             }
                             if (index2 != -1)
                             {

@@ -30,22 +30,22 @@ public class shapeAgent :Agent
     /// <summary>
     /// All three arrays are expected to hold grid_x*grid_z values in the same cell order.
     /// </summary>
-    private void UpdateTexture2D(float[] vectorData1, float[] vectorData2, float[] vectorData3)
+    private void UpdateTexture2D(float[] particleCounts, float[] groundCells, float[] moldCells)
     {
-        Color[] pixels = new Color[vectorData1.Length];
-        for (int i = 0; i < vectorData1.Length; i++)
+        Color[] pixels = new Color[particleCounts.Length];
+        for (int i = 0; i < particleCounts.Length; i++)
         {
             // Particle count is scaled by 45, so 45 particles in one cell give full green.
-            float intensity1 = vectorData1[i]/45f;
-            float intensity2 = vectorData2[i];
-            float intensity3 = vectorData3[i];
+            float particleIntensity = particleCounts[i]/45f;
+            float groundIntensity = groundCells[i];
+            float moldIntensity = moldCells[i];
             // A cell that hits both ground and mold is drawn as ground only.
-            if (intensity2==1f && intensity3 ==1f){
-                intensity3=0f;
+            if (groundIntensity==1f && moldIntensity ==1f){
+                moldIntensity=0f;
             }
             // Ground goes to red and mold to blue, each at one third intensity; particles go to
             // green.
-            pixels[i] = new Color(intensity2/3f, intensity1, intensity3/3f);
+            pixels[i] = new Color(groundIntensity/3f, particleIntensity, moldIntensity/3f);
         }
         tempTexture.SetPixels(pixels);
         tempTexture.Apply();
