@@ -34,7 +34,7 @@ public static class Program
         {
             dynamic controller = scene.controller;
             if (controller.isLocalDM || controller.isGlobalDM)
-                PrintMap(controller.vectorTexture.GetPixels(), (int)controller.grid_x);
+                PrintMap(controller.vectorTexture.GetPixels(), controller.grid_x);
         }
         return 0;
     }

@@ -59,7 +59,7 @@ public static class Scenes
             controller.grid_x = 12;
             controller.grid_z = 9;
             controller.cell_size = 0.2f;
-            controller.vectorTexture = new RenderTexture(12, 9, 0);
+            controller.vectorTexture = new RenderTexture(controller.grid_x, controller.grid_z, 0);
             controller.isLocalDM = map == "local";
             controller.isGlobalDM = map == "global";
         }
